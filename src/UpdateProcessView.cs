@@ -10,9 +10,9 @@ namespace Resource{
 		private static UpdateStateMVo _updateStateMVo;
 		/// <summary>
 		/// Bytes per megabyte, used to show download sizes in M. For example, 5242880 bytes divided
-		/// by 2097152 gives "2.50" with the "f2" format.
+		/// by 1048576 gives "5.00" with the "f2" format.
 		/// </summary>
-		private float m_fltRate = 2*1024*1024;
+		private float m_fltRate = 1024*1024;
 		private Vector3 underInitPos;
 		private Vector3 objBarInitPos;
 		private int 	m_intBarW;
@@ -330,10 +330,8 @@ namespace Resource{
 						m_updateProgressSprite.width = (int)(m_intBarW * CurPro * 1.0f / m_updateStateMvo.m_totalUpdateSize);
 						if (UpdateManager.isUseSDK == true)
                         {
-                            // If both sizes are integer types, this division truncates to 0 until
-                            // the download is complete, so only the 100 milestone can be reached.
-                            // The milestones also depend on the percent landing exactly on a
-                            // multiple of ten.
+                            // The sizes are float, so this is the percent of finished files' bytes;
+                            // SetRecordPoint rounds it down to its ten.
                             SetRecordPoint(m_strUpdateResources, (int)((m_updateStateMvo.m_currentUpdateSize / m_updateStateMvo.m_totalUpdateSize)*100));
                         }
 					}
@@ -366,10 +364,10 @@ namespace Resource{
                         m_checkUpdateDic.Add(i, false);
                     }
                 }
-                // Only exact multiples of ten from 10 to 100 are reported, and each is reported at
-                // most once because it is marked true in the dictionary. Zero and any value in
-                // between are ignored, so 37 is never rounded down to 30.
-                if (value != 0 && value % 10 == 0)
+                // A value of 10 or more is rounded down to its ten, so 37 reports 30, and each ten
+                // from 10 to 100 is reported at most once because it is marked true in the
+                // dictionary. Values below 10 are ignored.
+                if (value >= 10)
                 {
                     value = value - value % 10;
                     if (m_checkUpdateDic.ContainsKey(value))
@@ -460,11 +458,10 @@ namespace Resource{
             this.gameObject.SetActive(true); 
         }
 	    /// <summary>
-	    /// This is named Destroy rather than OnDestroy, so Unity does not call it by itself. It
-	    /// clears texture, atlas and font references, then unloads unused assets and forces a
-	    /// garbage collection.
+	    /// Unity calls this when the view's objects are destroyed. It clears texture, atlas and
+	    /// font references, then unloads unused assets and forces a garbage collection.
 	    /// </summary>
-	    private void Destroy()
+	    private void OnDestroy()
 		{
             SetRecordPoint(m_strUpdateResources, 100);
 			m_texBg.mainTexture = null;

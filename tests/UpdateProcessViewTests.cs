@@ -41,6 +41,27 @@ namespace Tests
 			return Child<UILabel>("Container/Label").text;
 		}
 
+		private void Download(float doneBytes, float inFlightBytes)
+		{
+			m_model.m_currentUpdateCount = 2;
+			m_model.m_totalUpdateCount = 4;
+			m_model.m_currentUpdateSize = doneBytes;
+			m_model.m_currentBytesDownloaded = inFlightBytes;
+			m_model.m_totalUpdateSize = 10485760;
+			m_model.m_currentDownloadPercentages = (doneBytes + inFlightBytes) / 10485760;
+		}
+
+		private JsonData[] Recorded(string type)
+		{
+			return NxSDKInterfaceInit.Instance.calls.Select(c => JsonMapper.ToObject(c.Value)).Where(d => (string)d["type"] == type).ToArray();
+		}
+
+		private object[] LoadedAssets()
+		{
+			return new object[] { Child<UITexture>("Bg").mainTexture, Child<UILabel>("Container/Label").trueTypeFont, Child<UILabel>("Container/Label2").trueTypeFont,
+				Bar.atlas, Child<UISprite>("Loading_back").atlas, Child<UISprite>("Under").atlas };
+		}
+
 		public void Dispose()
 		{
 			Screen.width = 1280;
@@ -60,6 +81,37 @@ namespace Tests
 			Assert.Equal((1 << 5, 2f, CameraClearFlags.Depth), (camera.cullingMask, camera.depth, camera.clearFlags));
 			Assert.Equal("UIUpdateView", View.gameObject.name);
 			Assert.Same(m_model, UpdateProcessView.GetUpdateState());
+		}
+
+		[Fact]
+		public void Update_Downloading_ShowsMegabytesCountsPercentAndBar()
+		{
+			Start();
+			Child<UISprite>("Loading_back").width = 400;
+			Download(5242880, 1048576);
+			Assert.Equal("共(5.00M/10.00M)(2/4)", Frame(UpdateState.Update));
+			Assert.Equal("正在下載資源(60%)", Child<UILabel>("Container/Label2").text);
+			Assert.Equal(240, Bar.width);
+		}
+
+		[Fact]
+		public void Update_Downloading_ReportsEachTenOnceRoundedDown()
+		{
+			Start(RuntimePlatform.Android);
+			foreach(int percent in new[] { 5, 37, 38, 52 })
+			{
+				Download(percent * 104857.6f, 0);
+				Frame(UpdateState.Update);
+			}
+			Assert.Equal(new[] { 30, 50 }, Recorded("UpdateResources").Select(d => (int)d["value"]));
+		}
+
+		[Fact]
+		public void OnDestroy_ClearsTextureAtlasAndFontReferences()
+		{
+			Start();
+			UnityEngine.Object.Destroy(View.transform.parent.gameObject);
+			Assert.All(LoadedAssets(), Assert.Null);
 		}
 	}
 }
