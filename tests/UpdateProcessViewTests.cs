@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using LitJson;
@@ -81,6 +80,94 @@ namespace Tests
 			Assert.Equal((1 << 5, 2f, CameraClearFlags.Depth), (camera.cullingMask, camera.depth, camera.clearFlags));
 			Assert.Equal("UIUpdateView", View.gameObject.name);
 			Assert.Same(m_model, UpdateProcessView.GetUpdateState());
+		}
+
+		[Fact]
+		public void Awake_LoadsHdBackgroundFontAndAtlasThenCallsReadyOnce()
+		{
+			Screen.width = 1024;
+			Screen.height = 768;
+			Start();
+			Frame(UpdateState.Connecting);
+			Assert.Equal(1, m_readyCount);
+			Assert.All(LoadedAssets(), Assert.NotNull);
+			Assert.Equal(ResourcePath.GetHashFileName("updateloading_hd") + ".jpg", Child<UITexture>("Bg").mainTexture.name);
+		}
+
+		[Theory]
+		[InlineData(RuntimePlatform.LinuxPlayer, "正在等待加載配置", "正在檢查配置", "正在解壓資源25%", "檢查完成，加載配置中(不消耗流量)")]
+		[InlineData(RuntimePlatform.Android, "正在為您檢查資源更新", "正在為您檢查資源更新", "正在為您檢查資源更新25%", "檢查完成，已是最新版本")]
+		public void Update_ShowsTheTextOfEachPhase(RuntimePlatform platform, string connecting, string checking, string uncompress, string updateEnd)
+		{
+			Start(platform);
+			Assert.Equal(connecting, Frame(UpdateState.Connecting));
+			Assert.Equal(connecting + ".", Frame(UpdateState.Connecting, 0.15f));
+			Assert.Equal(checking, Frame(UpdateState.Update));
+			Assert.Equal(0, Bar.width);
+			m_model.m_currentUncompressSize = 1;
+			m_model.m_totalUncompressSize = 4;
+			Assert.Equal(uncompress, Frame(UpdateState.Uncompress));
+			Assert.Equal(25, Bar.width);
+			Assert.Equal(updateEnd, Frame(UpdateState.UpdateEnd));
+			Assert.Equal(0, Bar.width);
+			Assert.Equal("初始化命名空間", Frame(UpdateState.LoadDll3));
+			Assert.Equal("", Child<UILabel>("Container/Label2").text);
+		}
+
+		[Fact]
+		public void Update_Checking_SendsTheCheckEventOnceOnAndroid()
+		{
+			Start(RuntimePlatform.Android);
+			Frame(UpdateState.Update);
+			Frame(UpdateState.Update);
+			JsonData check = Assert.Single(Recorded("CheckResources"));
+			Assert.Equal(NxSDKInterfaceInit.Instance.GetDeviceId(), (string)check["deviceId"]);
+		}
+
+		[Fact]
+		public void GotInitJsonData_LoadingBarHidesOrShowsTheBarAndAndroidText()
+		{
+			Start(RuntimePlatform.Android);
+			foreach(var (data, shown) in new[] { ("{'LoadingBar':'0'}", false), ("{}", true), ("{'LoadingBar':'0'}", false), ("{'LoadingBar':'1'}", true) })
+			{
+				View.GotInitJsonData(JsonMapper.ToObject("{'data':" + data + "}"));
+				Assert.Equal((shown ? 1f : 0f, shown ? 1f : 0f, shown ? 0.58f : 0f), (Bar.color.a, Child<UISprite>("Loading_back").color.a, Child<UISprite>("Under").color.a));
+				Assert.Equal(shown, Frame(UpdateState.Connecting) != "");
+			}
+		}
+
+		[Fact]
+		public void End_HidesTheViewAndClosesOnce()
+		{
+			Start();
+			Frame(UpdateState.End);
+			View.CloseView();
+			Assert.False(View.gameObject.activeSelf);
+			Assert.Equal(1, m_closeCount);
+			Assert.Equal(new[] { 100 }, Recorded("UpdateResources").Select(d => (int)d["value"]));
+			View.OpenView();
+			Assert.True(View.gameObject.activeSelf);
+			Dispose();
+			Start(withClose: false);
+			Frame(UpdateState.End);
+			Assert.False(View.gameObject.activeSelf);
+			Assert.Equal(1, m_closeCount);
+		}
+
+		[Fact]
+		public void LoadOrDownload_TakesTheDownloadedBundleOverTheShippedOne()
+		{
+			Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Font"));
+			File.WriteAllText(Path.Combine(Application.persistentDataPath, "Font", "FontSimhei"), "Downloaded Font");
+			try
+			{
+				Start();
+				Assert.Equal("Downloaded", Child<UILabel>("Container/Label").trueTypeFont.name);
+			}
+			finally
+			{
+				Directory.Delete(Application.persistentDataPath, true);
+			}
 		}
 
 		[Fact]
