@@ -16,6 +16,7 @@ namespace Tests
 	{
 		private UpdateStateMVo m_model = new UpdateStateMVo();
 		private int m_readyCount;
+		private object[] m_assetsAtReady;
 		private int m_closeCount;
 
 		private UpdateProcessView View { get { return UpdateProcessView._instance; } }
@@ -25,7 +26,7 @@ namespace Tests
 		{
 			Application.platform = platform;
 			NxSDKInterfaceInit.Instance.calls.Clear();
-			UpdateProcessView.Init(m_model, () => m_readyCount++, withClose ? () => m_closeCount++ : (Action)null);
+			UpdateProcessView.Init(m_model, () => { m_readyCount++; m_assetsAtReady = LoadedAssets(); }, withClose ? () => m_closeCount++ : (Action)null);
 		}
 
 		private T Child<T>(string path) where T : Component
@@ -90,7 +91,7 @@ namespace Tests
 			Start();
 			Frame(UpdateState.Connecting);
 			Assert.Equal(1, m_readyCount);
-			Assert.All(LoadedAssets(), Assert.NotNull);
+			Assert.All(m_assetsAtReady, Assert.NotNull);
 			Assert.Equal(ResourcePath.GetHashFileName("updateloading_hd") + ".jpg", Child<UITexture>("Bg").mainTexture.name);
 		}
 
