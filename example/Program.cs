@@ -41,10 +41,10 @@ namespace Example
 		{
 			s_model.m_updateState = state;
 			Time.RunFrame(0.25f);
-			UpdateProcessView view = UpdateProcessView._instance;
-			UILabel tips = view.transform.Find("Container/Label").GetComponent<UILabel>();
-			UILabel progress = view.transform.Find("Container/Label2").GetComponent<UILabel>();
-			int width = view.transform.Find("Loading_back/Loading_jindu").GetComponent<UISprite>().width;
+			GameObject view = UpdateProcessView._instance.gameObject;
+			UILabel tips = NxUICommonTools.GetChild<UILabel>(view, "Container/Label");
+			UILabel progress = NxUICommonTools.GetChild<UILabel>(view, "Container/Label2");
+			int width = NxUICommonTools.GetChild<UISprite>(view, "Loading_back/Loading_jindu").width;
 			Console.WriteLine("{0}: [{1}] [{2}] bar {3}", state, tips.text, progress.text, width);
 		}
 	}

@@ -250,7 +250,7 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
-		public byte[] m_data;
+		private byte[] m_data;
 
 		public Texture2D(int width, int height)
 		{
