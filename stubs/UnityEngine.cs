@@ -15,8 +15,7 @@ namespace UnityEngine
 		public static void Destroy(Object obj)
 		{
 			GameObject go = obj as GameObject;
-			if(go.transform.parent != null)
-				go.transform.parent.m_children.Remove(go.transform);
+			go.transform.parent = null;
 			go.Destroyed();
 		}
 
@@ -38,11 +37,9 @@ namespace UnityEngine
 			return gameObject.GetComponent<T>();
 		}
 
-		internal Component Copy(GameObject go)
+		internal Component Copy()
 		{
-			Component copy = (Component)MemberwiseClone();
-			copy.gameObject = go;
-			return copy;
+			return (Component)MemberwiseClone();
 		}
 	}
 
@@ -62,9 +59,7 @@ namespace UnityEngine
 		{
 			this.name = name;
 			activeSelf = true;
-			transform = new Transform();
-			transform.gameObject = this;
-			m_components.Add(transform);
+			transform = Attach(new Transform());
 			s_live.Add(this);
 		}
 
@@ -73,10 +68,15 @@ namespace UnityEngine
 		/// </summary>
 		public T AddComponent<T>() where T : Component, new()
 		{
-			T component = new T();
+			T component = Attach(new T());
+			Call(component, "Awake");
+			return component;
+		}
+
+		internal T Attach<T>(T component) where T : Component
+		{
 			component.gameObject = this;
 			m_components.Add(component);
-			Call(component, "Awake");
 			return component;
 		}
 
@@ -100,7 +100,8 @@ namespace UnityEngine
 			GameObject go = new GameObject(name);
 			go.layer = layer;
 			go.activeSelf = activeSelf;
-			go.m_components.AddRange(m_components.Skip(1).Select(c => c.Copy(go)));
+			foreach(Component component in m_components.Skip(1))
+				go.Attach(component.Copy());
 			foreach(Transform child in m_transformChildren)
 				child.gameObject.Copy().transform.parent = go.transform;
 			return go;
@@ -321,9 +322,7 @@ namespace UnityEngine
 				}
 				go = child.gameObject;
 			}
-			Component component = (Component)Activator.CreateInstance(type);
-			component.gameObject = go;
-			go.m_components.Add(component);
+			go.Attach((Component)Activator.CreateInstance(type));
 		}
 
 		public Object Load(string name)
