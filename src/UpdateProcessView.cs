@@ -128,9 +128,9 @@ namespace Resource{
 			string strName = ResourcePath.GetHashFileName("updateloading") + ".jpg";
 			// Chooses the HD background image on a pad and the normal one on other devices.
 			string strBgPath = !UpdateManager.Instance.isPad() ? strName : strHdName;
-			UpdateManager.Instance.LoadStreamAssetTexture(strBgPath, (Texture fileInfo) =>
+			UpdateManager.Instance.LoadStreamAssetTexture(strBgPath, (Texture texture) =>
             {
-				m_texBg.mainTexture = fileInfo;
+				m_texBg.mainTexture = texture;
 				m_texBg.MarkAsChanged();
 				CheckCompletedAndCall();
 			});
