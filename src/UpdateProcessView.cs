@@ -52,8 +52,8 @@ namespace Resource{
 			ro.fitWidth = false;
 			ro.manualWidth = 1280;
 			ro.manualHeight = 720;
-			UIPanel uIPanel = mUIRoot2D.AddComponent<UIPanel>();
-			uIPanel.depth = -1;
+			UIPanel uiPanel = mUIRoot2D.AddComponent<UIPanel>();
+			uiPanel.depth = -1;
 			GameObject go_UICamera = new GameObject("Camera");
 			go_UICamera.transform.parent = mUIRoot2D.transform;
 			Camera mUiCa2D = go_UICamera.AddComponent<Camera>();
