@@ -318,10 +318,7 @@ namespace Resource{
 						// finished files over the total file count.
 						m_updateTipsLabel.text = string.Format("共({0}M/{1}M)({2}/{3})",(m_updateStateMvo.m_currentUpdateSize/m_fltRate).ToString("f2") ,(m_updateStateMvo.m_totalUpdateSize/m_fltRate).ToString("f2"),m_updateStateMvo.m_currentUpdateCount,m_updateStateMvo.m_totalUpdateCount);
 						
-						float value = m_updateStateMvo.m_currentDownloadPercentages * 100;
-						int value_ = (int)value;
-						
-						m_updateProgressLabel.text = string.Format("正在下載資源({0}%)",value_);
+						m_updateProgressLabel.text = string.Format("正在下載資源({0}%)",(int)(m_updateStateMvo.m_currentDownloadPercentages * 100));
 						
 						// Counts finished files plus the bytes of the file still downloading, so
 						// the bar keeps moving within one file. With a bar 400 wide, 30 MB done
